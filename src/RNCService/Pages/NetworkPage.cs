@@ -121,8 +121,8 @@ public static class NetworkPage
             const response = await fetch('/api/network-data');
             if (!response.ok) throw new Error(`HTTP error! status: ${response.status}`);
             const data = await response.json();
-            updateChart(sendChart, data.sent, 'Send', 'send');
-            updateChart(receiveChart, data.received, 'Receive', 'recv');
+            updateChart(sendChart, data.sendBytes, 'Send', 'send');
+            updateChart(receiveChart, data.recvBytes, 'Receive', 'recv');
         } catch (error) { console.error('Error fetching network data:', error); }
     }
 
@@ -143,7 +143,7 @@ public static class NetworkPage
                     <tr style=""border-bottom: 1px solid var(--border); font-size: 12px; color: var(--text-primary);"">
                         <td style=""padding: 8px;"">${conn.proto}</td>
                         <td style=""padding: 8px;"">${conn.local}</td>
-                        <td style=""padding: 8px;"">${conn.foreign}</td>
+                        <td style=""padding: 8px;"">${conn.remote}</td>
                         <td style=""padding: 8px;"">${conn.state}</td>
                     </tr>
                 `;
