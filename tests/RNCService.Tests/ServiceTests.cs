@@ -17,7 +17,15 @@ public sealed class ConnectedService : IDisposable
     {
         Stub.Start(0);
         Service = new ServiceProcess(Stub.Port, "first");
-        ServiceProcess.WaitForStatus(s => s.GetProperty("targetCount").GetInt32() > 0).Wait();
+        try
+        {
+            ServiceProcess.WaitForStatus(s => s.GetProperty("targetCount").GetInt32() > 0).Wait();
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
     }
 
     public void Dispose()
