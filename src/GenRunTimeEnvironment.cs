@@ -76,9 +76,8 @@ public static class GenRunTimeEnvironment
 
             foreach (var (path, name) in markerFiles)
             {
-                // File.Exists is false for directories, so a marker path that is a directory does
-                // not match here.
-                if (File.Exists(path)) 
+                // A marker may be a file or a directory (Singularity's /.singularity.d).
+                if (File.Exists(path) || Directory.Exists(path))
                     return name;
             }
 
@@ -193,7 +192,7 @@ public static class GenRunTimeEnvironment
                 {
                     try
                     {
-                        var proc = new System.Diagnostics.Process
+                        using var proc = new System.Diagnostics.Process
                         {
                             StartInfo = new System.Diagnostics.ProcessStartInfo
                             {
@@ -258,7 +257,7 @@ public static class GenRunTimeEnvironment
             {
                 try
                 {
-                    var proc = new System.Diagnostics.Process
+                    using var proc = new System.Diagnostics.Process
                     {
                         StartInfo = new System.Diagnostics.ProcessStartInfo
                         {

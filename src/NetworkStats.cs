@@ -161,6 +161,7 @@ static NetworkStats()
                 var ipStats = targetInterface.GetIPStatistics();
                 totalSent = ipStats.BytesSent;
                 totalRecv = ipStats.BytesReceived;
+                success = true;
             }
             catch (Exception) { /* ignore */ }
         }
@@ -171,7 +172,7 @@ static NetworkStats()
         long deltaRecv = 0;
 
         // On ignore le premier calcul ou si l'interface vient juste d'être trouvée 
-        if (lastUpdateTime != DateTime.MinValue && targetInterface != null)
+        if (success && lastUpdateTime != DateTime.MinValue && targetInterface != null)
         {
             var diffSeconds = (now - lastUpdateTime).TotalSeconds;
             if (diffSeconds > 0) // Éviter division par 0
@@ -194,6 +195,8 @@ static NetworkStats()
         recvBytesBuffer[BufferSize - 1] = deltaRecv;
 
         // 5. Sauvegarder l'état pour le prochain tour
+        // A failed read keeps the last baseline, so the next rate spans the whole gap.
+        if (!success) return;
         lastSentBytes = totalSent;
         lastRecvBytes = totalRecv;
         // DateTime.Now is local time, so a clock or daylight-saving change alters the measured

@@ -84,6 +84,11 @@ public class WebServerManager
 
                 string method = requestLine[0];
                 string url = requestLine[1];
+                // Another site's page may not stop the service or open system tools: the browser
+                // marks its requests with Sec-Fetch-Site, or with an Origin other than this server.
+                bool fromOtherSite = lines.Skip(1).Any(h =>
+                    (h.StartsWith("Sec-Fetch-Site:", StringComparison.OrdinalIgnoreCase) && !h.EndsWith("same-origin") && !h.EndsWith("none")) ||
+                    (h.StartsWith("Origin:", StringComparison.OrdinalIgnoreCase) && !h.EndsWith($"//localhost:{Port}") && !h.EndsWith($"//127.0.0.1:{Port}")));
 
                 // --- CORS PREFLIGHT HANDLING ---
                 if (method == "OPTIONS")
@@ -98,7 +103,11 @@ public class WebServerManager
                 // Strip query string from URL for exact path matching
                 string pathOnly = url.Contains('?') ? url.Substring(0, url.IndexOf('?')) : url;
 
-                if ((pathOnly == "/api/status" || pathOnly == "/status") && (method == "GET" || method == "POST"))
+                if (fromOtherSite && (pathOnly == "/api/disconnect" || pathOnly == "/disconnect" || pathOnly.StartsWith("/sys/")))
+                {
+                    await HttpHelper.WriteResponse(stream, "text/plain", "403 Forbidden", 403);
+                }
+                else if ((pathOnly == "/api/status" || pathOnly == "/status") && (method == "GET" || method == "POST"))
                 {
                     await HandleApiRequestStatus(stream, url);
                 }

@@ -15,7 +15,9 @@ public class LifecycleTests
         using var service = new ServiceProcess(stub.Port);
         await ServiceProcess.WaitForStatus(s => s.GetProperty("targetCount").GetInt32() == 1);
 
-        var answer = JsonDocument.Parse(await ServiceProcess.Http.GetStringAsync("api/disconnect")).RootElement;
+        // As a browser sends the address typed into its address bar.
+        var request = new HttpRequestMessage(HttpMethod.Get, "api/disconnect") { Headers = { { "Sec-Fetch-Site", "none" } } };
+        var answer = JsonDocument.Parse(await (await ServiceProcess.Http.SendAsync(request)).Content.ReadAsStringAsync()).RootElement;
 
         Assert.Equal("disconnecting", answer.GetProperty("status").GetString());
         Assert.True(service.Process.WaitForExit(10000));

@@ -51,6 +51,22 @@ public class PageAndRuleTests
     }
 
     [Fact]
+    public void Settings_ShowsConfiguredTextAsTextInElementsAndAttributes()
+    {
+        Program.rncMachineName = "pc<i>";
+        Program.rncDescription = "Tom & <b>Jerry</b>";
+        Program.rncTicketId = "ab\"c";
+        Program.rncNetworkPassphrase = "p\"w&x";
+
+        string page = Pages.SettingsPage.Generate();
+
+        Assert.Contains("<div>pc&lt;i&gt;</div>", page);
+        Assert.Contains("<div>Tom &amp; &lt;b&gt;Jerry&lt;/b&gt;</div>", page);
+        Assert.Contains("id=\"ticketIdValue\" type=\"password\" value=\"ab&quot;c\"", page);
+        Assert.Contains("type=\"password\" value=\"p&quot;w&amp;x\"", page);
+    }
+
+    [Fact]
     public void ParseTargetList_ReadsEntriesAndFindsTheAddressInAnyPosition()
     {
         Assert.Empty(WebServerManager.ParseTargetList("?"));

@@ -111,6 +111,20 @@ public class ServiceTests : IClassFixture<ConnectedService>
     }
 
     [Fact]
+    public async Task DisconnectAndSystemTools_RefuseAnotherSitesPage()
+    {
+        foreach (var (header, value, path) in new[] { ("Sec-Fetch-Site", "cross-site", "api/disconnect"), ("Origin", "http://example.com", "disconnect"), ("Sec-Fetch-Site", "same-site", "sys/about") })
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, path);
+            request.Headers.Add(header, value);
+
+            Assert.Equal(403, (int)(await Http.SendAsync(request)).StatusCode);
+        }
+        Assert.False(fixture.Service.Process.HasExited);
+        Assert.Equal(200, (int)(await Http.GetAsync("api/status")).StatusCode);
+    }
+
+    [Fact]
     public async Task NetworkData_Carries60SamplesUnderTheNamesThePageReads()
     {
         var data = JsonDocument.Parse(await Http.GetStringAsync("api/network-data")).RootElement;

@@ -84,8 +84,8 @@ namespace RNCService.Pages
                             // colour.
                             content = Regex.Replace(content, @"stroke\s*=\s*""#(?:000000|000)""", @"stroke=""currentColor""", RegexOptions.IgnoreCase);
                             content = Regex.Replace(content, @"fill\s*=\s*""#(?:000000|000)""", @"fill=""currentColor""", RegexOptions.IgnoreCase);
-                            content = Regex.Replace(content, @"stroke\s*:\s*#(?:000000|000)", @"stroke:currentColor", RegexOptions.IgnoreCase);
-                            content = Regex.Replace(content, @"fill\s*:\s*#(?:000000|000)", @"fill:currentColor", RegexOptions.IgnoreCase);
+                            content = Regex.Replace(content, @"stroke\s*:\s*#(?:000000|000)\b", @"stroke:currentColor", RegexOptions.IgnoreCase);
+                            content = Regex.Replace(content, @"fill\s*:\s*#(?:000000|000)\b", @"fill:currentColor", RegexOptions.IgnoreCase);
                             // The XML declaration and DOCTYPE are not allowed inside HTML, so they
                             // are stripped before inlining.
                             content = Regex.Replace(content, @"<\?xml.*?\?>", "", RegexOptions.IgnoreCase);

@@ -189,6 +189,7 @@ namespace RNCService.Pages
             int idxLocal   = isWindows ? 1 : 3;
             int idxRemote  = isWindows ? 2 : 4;
             int idxState   = isWindows ? 3 : 5;
+            (string, string)? firstMatch = null;
 
             try
             {
@@ -241,7 +242,10 @@ namespace RNCService.Pages
                                                 addr = addr.Substring(7);
                                             }
 
-                                            return (addr, port);
+                                            // A closing or time-wait row of an earlier
+                                            // connection may come first: an established row wins.
+                                            if (parts[idxState] == "ESTABLISHED") return (addr, port);
+                                            firstMatch ??= (addr, port);
                                         }
                                     }
                                 }
@@ -255,7 +259,7 @@ namespace RNCService.Pages
                 Console.WriteLine("Error running netstat: " + ex.Message);
             }
 
-            return ("Not Connected", "0");
+            return firstMatch ?? ("Not Connected", "0");
         }
 
 
@@ -536,7 +540,7 @@ namespace RNCService.Pages
 
                                 try
                                 {
-                                    var testCert = new X509Certificate2(certBytes);
+                                    using var testCert = new X509Certificate2(certBytes);
                                     
                                     if (IsRealCodeSigner(testCert))
                                     {

@@ -1,3 +1,5 @@
+using System.Net;
+
 namespace RNCService.Pages;
 
 /// <summary>
@@ -12,15 +14,15 @@ public static class SettingsPage
     /// </summary>
     public static string Generate()
     {
-        var ticketId = string.IsNullOrEmpty(Program.rncTicketId) ? "Not set" : Program.rncTicketId;
-        var serverAddress = string.IsNullOrEmpty(Program.rncServerAddress) ? "Not set" : Program.rncServerAddress;
-        var serverPort = string.IsNullOrEmpty(Program.rncServerPort) ? "Not set" : Program.rncServerPort;
-        var memberName = string.IsNullOrEmpty(Program.rncMachineName) ? "Not set" : Program.rncMachineName;
-        var description = string.IsNullOrEmpty(Program.rncDescription) ? "Not set" : Program.rncDescription;
+        var ticketId = string.IsNullOrEmpty(Program.rncTicketId) ? "Not set" : WebUtility.HtmlEncode(Program.rncTicketId);
+        var serverAddress = string.IsNullOrEmpty(Program.rncServerAddress) ? "Not set" : WebUtility.HtmlEncode(Program.rncServerAddress);
+        var serverPort = string.IsNullOrEmpty(Program.rncServerPort) ? "Not set" : WebUtility.HtmlEncode(Program.rncServerPort);
+        var memberName = string.IsNullOrEmpty(Program.rncMachineName) ? "Not set" : WebUtility.HtmlEncode(Program.rncMachineName);
+        var description = string.IsNullOrEmpty(Program.rncDescription) ? "Not set" : WebUtility.HtmlEncode(Program.rncDescription);
         // Only the passphrase's presence decides how it renders. When it is absent, the "Not set"
         // placeholder must stay readable rather than be masked.
         var hasNetworkPassphrase = !string.IsNullOrEmpty(Program.rncNetworkPassphrase);
-        var networkPassphrase = hasNetworkPassphrase ? Program.rncNetworkPassphrase : "Not set";
+        var networkPassphrase = hasNetworkPassphrase ? WebUtility.HtmlEncode(Program.rncNetworkPassphrase) : "Not set";
         // A real passphrase goes into a password-type input so it is masked on screen. The
         // placeholder uses a text-type input so the words appear.
         var networkPassphraseInputType = hasNetworkPassphrase ? "password" : "text";
@@ -48,7 +50,7 @@ public static class SettingsPage
             <div class=""settings-label-subtitle"">Proxy address</div>
         </div>
         <div class=""settings-value"">
-            <div>{Program.rncHttpProxy}</div>
+            <div>{WebUtility.HtmlEncode(Program.rncHttpProxy)}</div>
         </div>
     </div>
 
@@ -58,7 +60,7 @@ public static class SettingsPage
             <div class=""settings-label-subtitle"">Proxy port</div>
         </div>
         <div class=""settings-value"">
-            <div>{Program.rncHttpProxyPort}</div>
+            <div>{WebUtility.HtmlEncode(Program.rncHttpProxyPort)}</div>
         </div>
     </div>
 
