@@ -21,7 +21,7 @@ public static class Program
     public static string rncHttpProxyPort = "";
     public static string rncSslProtocol = "";
     public static string rncSslCipherAlgorithm = "";
-    public static string rncSslCipherStrenght = "";
+    public static string rncSslCipherStrength = "";
     public static string rncSslCipherSuite = "";
     public static string rncSslHashAlgorithm = "";
 

@@ -28,7 +28,7 @@ public class RncClient
         Program.rncSslProtocol = ssl.SslProtocol.ToString();
 #pragma warning disable SYSLIB0058 // The TLS page shows these legacy fields as they are.
         Program.rncSslCipherAlgorithm = ssl.CipherAlgorithm.ToString();
-        Program.rncSslCipherStrenght = ssl.CipherStrength.ToString();
+        Program.rncSslCipherStrength = ssl.CipherStrength.ToString();
         Program.rncSslHashAlgorithm = ssl.HashAlgorithm.ToString();
 #pragma warning restore SYSLIB0058
         Program.rncSslCipherSuite = ssl.NegotiatedCipherSuite.ToString();

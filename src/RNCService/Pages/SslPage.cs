@@ -8,7 +8,7 @@ public static class SslPage
     /// <summary>
     /// Each of the five fields must be non-null, because ToUpper is called on them directly and a
     /// null field would throw a NullReferenceException. The values are shown upper-cased using the
-    /// current culture. The strength field is read by its name as spelled, rncSslCipherStrenght.
+    /// current culture.
     /// </summary>
     public static string Generate()
     {
@@ -47,7 +47,7 @@ public static class SslPage
             </div>
             <div>
                 <div class=""text2-sub"">Cipher strength</div>
-                <div class=""text1"">{Program.rncSslCipherStrenght.ToUpper()}</div>
+                <div class=""text1"">{Program.rncSslCipherStrength.ToUpper()}</div>
             </div>
             <div>
                 <div class=""text2-sub"">Cipher suite</div>
