@@ -34,7 +34,7 @@ namespace RNCService.Pages
             string envDisplay = $"{envInfo.Category} ({envInfo.Name})";
 
             // --- Network Map Dynamic Data ---
-            string gateway = Program.rncServerAddress?.ToString() ?? "Not Set";
+            string gateway = Program.rncServerAddress ?? "Not Set";
             string dnsMapped = gateway;
             try
             {
