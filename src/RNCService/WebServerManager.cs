@@ -208,18 +208,17 @@ public class WebServerManager
 
                     if (foundFilePath != null && File.Exists(foundFilePath))
                     {
-                        string filename = foundFilePath;
                         string contentType = "application/octet-stream";
-                        if (filename.EndsWith(".svg", StringComparison.OrdinalIgnoreCase)) contentType = "image/svg+xml";
-                        else if (filename.EndsWith(".css", StringComparison.OrdinalIgnoreCase)) contentType = "text/css";
-                        else if (filename.EndsWith(".js", StringComparison.OrdinalIgnoreCase)) contentType = "application/javascript";
-                        else if (filename.EndsWith(".html", StringComparison.OrdinalIgnoreCase)) contentType = "text/html";
-                        else if (filename.EndsWith(".png", StringComparison.OrdinalIgnoreCase)) contentType = "image/png";
-                        else if (filename.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || filename.EndsWith(".jpeg", StringComparison.OrdinalIgnoreCase)) contentType = "image/jpeg";
-                        else if (filename.EndsWith(".ico", StringComparison.OrdinalIgnoreCase)) contentType = "image/x-icon";
-                        else if (filename.EndsWith(".woff", StringComparison.OrdinalIgnoreCase)) contentType = "font/woff";
-                        else if (filename.EndsWith(".woff2", StringComparison.OrdinalIgnoreCase)) contentType = "font/woff2";
-                        else if (filename.EndsWith(".ttf", StringComparison.OrdinalIgnoreCase)) contentType = "font/ttf";
+                        if (foundFilePath.EndsWith(".svg", StringComparison.OrdinalIgnoreCase)) contentType = "image/svg+xml";
+                        else if (foundFilePath.EndsWith(".css", StringComparison.OrdinalIgnoreCase)) contentType = "text/css";
+                        else if (foundFilePath.EndsWith(".js", StringComparison.OrdinalIgnoreCase)) contentType = "application/javascript";
+                        else if (foundFilePath.EndsWith(".html", StringComparison.OrdinalIgnoreCase)) contentType = "text/html";
+                        else if (foundFilePath.EndsWith(".png", StringComparison.OrdinalIgnoreCase)) contentType = "image/png";
+                        else if (foundFilePath.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || foundFilePath.EndsWith(".jpeg", StringComparison.OrdinalIgnoreCase)) contentType = "image/jpeg";
+                        else if (foundFilePath.EndsWith(".ico", StringComparison.OrdinalIgnoreCase)) contentType = "image/x-icon";
+                        else if (foundFilePath.EndsWith(".woff", StringComparison.OrdinalIgnoreCase)) contentType = "font/woff";
+                        else if (foundFilePath.EndsWith(".woff2", StringComparison.OrdinalIgnoreCase)) contentType = "font/woff2";
+                        else if (foundFilePath.EndsWith(".ttf", StringComparison.OrdinalIgnoreCase)) contentType = "font/ttf";
 
                         byte[] fileBytes = await File.ReadAllBytesAsync(foundFilePath);
                         await HttpHelper.WriteResponseBytes(stream, contentType, fileBytes, 200);
@@ -490,7 +489,7 @@ public class WebServerManager
                     string output = await process.StandardOutput.ReadToEndAsync();
                     var lines = output.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    int idxProto = isWindows ? 0 : 0; 
+                    int idxProto = 0;
                     int idxLocal = isWindows ? 1 : 3;
                     int idxRemote = isWindows ? 2 : 4;
                     int idxState = isWindows ? 3 : 5; 

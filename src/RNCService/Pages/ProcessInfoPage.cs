@@ -65,9 +65,9 @@ namespace RNCService.Pages
 
             // "Not Set" is a sentinel. The resolution step below skips it, so it reaches the page
             // unchanged.
-            var remoteIpStr = Program.rncServerAddress?.ToString() ?? "Not Set";
+            var remoteIpStr = Program.rncServerAddress ?? "Not Set";
             var resolvedRemoteIp = remoteIpStr;
-            var remotePort = Program.rncServerPort.ToString();
+            var remotePort = Program.rncServerPort;
 
             try
             {
@@ -89,12 +89,9 @@ namespace RNCService.Pages
                 resolvedRemoteIp = remoteIpStr + " (Unresolved)";
             }
 
-            var (localAddrDynamic, localPortDynamic) = GetActiveTcpConnection(resolvedRemoteIp, remotePort);
-            
-            string displayLocalAddr = localAddrDynamic;
-            string displayLocalPort = localPortDynamic;
+            var (displayLocalAddr, displayLocalPort) = GetActiveTcpConnection(resolvedRemoteIp, remotePort);
 
-            string TapNetworkInterfaceSection = "";
+            string tapNetworkInterfaceSection = "";
             
             // The TAP section is Windows-only. It relies on the registry and on Windows driver
             // paths; on other platforms the section is left empty.
@@ -106,7 +103,7 @@ namespace RNCService.Pages
                 
                 if (isTapFound)
                 {
-                    TapNetworkInterfaceSection = $@"    <div>
+                    tapNetworkInterfaceSection = $@"    <div>
         <div class=""text2-sub"">TAP-Windows driver name</div>
         <div class=""text1"">{driverName}</div>
     </div>
@@ -123,7 +120,7 @@ namespace RNCService.Pages
                 {
                     // Spans every grid column so that the single "Not detected" cell takes a full
                     // row.
-                    TapNetworkInterfaceSection = $@"    <div style=""grid-column: 1 / -1;"">
+                    tapNetworkInterfaceSection = $@"    <div style=""grid-column: 1 / -1;"">
         <div class=""text2-sub"">TAP-Windows driver</div>
         <div class=""text1"">Not detected</div>
     </div>";
@@ -132,7 +129,7 @@ namespace RNCService.Pages
 
             // The values are interpolated without HTML encoding. In the onclick handler, the
             // doubled braces produce literal JavaScript braces inside the interpolated string.
-            var html = $@"<h2>
+            return $@"<h2>
     <div class=""page-icon"" style=""width: 24px; height: 24px; background-color: currentColor; mask-image: url('/resources/icons8-icons-original/icons8-gear.svg'); mask-repeat: no-repeat; mask-position: center; mask-size: contain; display: inline-block; flex-shrink: 0;""></div>
     Process details
 </h2>
@@ -163,11 +160,10 @@ namespace RNCService.Pages
                 <div class=""text2-sub"">Remote port</div>
                 <div class=""text1"">{remotePort}</div>
             </div>
-            {TapNetworkInterfaceSection}
+            {tapNetworkInterfaceSection}
         </div>
     </div>
 </div>";
-            return html;
         }
 
         /// <summary>

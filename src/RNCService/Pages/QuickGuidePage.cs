@@ -24,7 +24,7 @@ namespace RNCService.Pages
             // secure context, a hidden off-screen textarea with execCommand('copy') is used. The
             // button label changes to "Copied" only on success and reverts to the fixed "Copy"
             // after 2000 ms. Clicks in quick succession each schedule their own reset.
-            var html = @"<style>
+            return @"<style>
     /* Status card for the selected network member */
     .target-status-card {
         background: linear-gradient(to right, var(--card-bg), var(--bg-color));
@@ -275,9 +275,6 @@ namespace RNCService.Pages
         };
     });
 </script>";
-
-            // The markup does not change between requests; nothing here depends on server state.
-            return html;
         }
     }
 }
