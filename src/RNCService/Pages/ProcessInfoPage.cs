@@ -433,7 +433,7 @@ namespace RNCService.Pages
                 {
                     // Loading a signed file this way yields only its signer certificate, if any.
                     // The embedded-certificate scan below is what finds the others.
-                    var mainCert = new X509Certificate2(filePath);
+                    using var mainCert = new X509Certificate2(filePath);
                     
                     if (IsRealCodeSigner(mainCert))
                     {
